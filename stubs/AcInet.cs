@@ -48,7 +48,7 @@ namespace Autodesk.AutoCAD.Internal
         public void TransferFileAsync(string url, short flag, string login, string password,
                                       IAcInetCallback callback, out int err, object reserved)
         {
-            err = Check(url, out Uri uri);
+            err = Check(url, out _);
             if (err != SUCCESS)
                 return;
             Task.Run(() =>
