@@ -36,7 +36,10 @@ namespace Autodesk.AutoCAD.Internal
         public void TransferFileEx(string url, short flag, ref string localPath, out int err,
                                    string login, string password, object reserved)
         {
-            err = Transfer(url, login, password, out string path);
+            err = Check(url, out Uri uri);
+            if (err != SUCCESS)
+                return;
+            err = Transfer(uri, login, password, out string path);
             if (err == SUCCESS)
                 localPath = path;
         }
@@ -48,12 +51,12 @@ namespace Autodesk.AutoCAD.Internal
         public void TransferFileAsync(string url, short flag, string login, string password,
                                       IAcInetCallback callback, out int err, object reserved)
         {
-            err = Check(url, out _);
+            err = Check(url, out Uri uri);
             if (err != SUCCESS)
                 return;
             Task.Run(() =>
             {
-                int status = Transfer(url, login, password, out string path);
+                int status = Transfer(uri, login, password, out string path);
                 callback.TransferDone(url, path, (short)status);
             });
         }
@@ -66,12 +69,9 @@ namespace Autodesk.AutoCAD.Internal
             return usable ? SUCCESS : INVALID_URL;
         }
 
-        private static int Transfer(string url, string login, string password, out string path)
+        private static int Transfer(Uri uri, string login, string password, out string path)
         {
             path = null;
-            int err = Check(url, out Uri uri);
-            if (err != SUCCESS)
-                return err;
             try
             {
                 if (uri.IsFile)
