@@ -58,7 +58,7 @@ namespace Autodesk.AutoCAD.AcInfoCenterConn
         /// <summary>
         /// Transfer flag handed to the service for every download made by this engine.
         /// </summary>
-        private const int ACED_DOWNLOADFAG = 10;
+        private const int ACED_DOWNLOADFLAG = 10;
 
         static InetEngine mInstance;
 
@@ -220,7 +220,7 @@ namespace Autodesk.AutoCAD.AcInfoCenterConn
             {
                 // Non-blocking, operation continues after return                 
                 InetTransferProxy.TransferFileAsync(sourceUrl.ToString(),
-                                                    ACED_DOWNLOADFAG,
+                                                    ACED_DOWNLOADFLAG,
                                                     login, password,
                                                     this, out err, null);
             }
@@ -228,7 +228,7 @@ namespace Autodesk.AutoCAD.AcInfoCenterConn
             {
                 // blocking call
                 InetTransferProxy.TransferFileEx(sourceUrl.ToString(),
-                                               ACED_DOWNLOADFAG,
+                                               ACED_DOWNLOADFLAG,
                                                ref localFilename,
                                                out err,
                                                login, password, null);
@@ -274,14 +274,14 @@ namespace Autodesk.AutoCAD.AcInfoCenterConn
             {
                 // Non-blocking, operation continues after return   
                 InetTransferProxy.TransferFileAsync(sourceUrl.ToString(),
-                                                    ACED_DOWNLOADFAG,
+                                                    ACED_DOWNLOADFLAG,
                                                     null, null,
                                                     this, out err, null);
             }
             else
             {
                 InetTransferProxy.TransferFile(sourceUrl.ToString(),
-                                               ACED_DOWNLOADFAG,
+                                               ACED_DOWNLOADFLAG,
                                                ref localFilename,
                                                out err, null);
             }
