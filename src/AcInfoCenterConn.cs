@@ -44,7 +44,7 @@ namespace Autodesk.AutoCAD.AcInfoCenterConn
                 // The raw service code is kept as it is, without StatusCode mapping, so
                 // subscribers compare it against AcInetStatus values rather than
                 // InfoCenter.InetStatus.
-                mStatus = (int)nStatus;
+                mStatus = nStatus;
 
             }
             public Uri LocalFilename { get { return mLocalFilename; } }
@@ -173,7 +173,7 @@ namespace Autodesk.AutoCAD.AcInfoCenterConn
             // The URL is checked by asking for a transfer with flag 1 rather than the download
             // flag, and the path it writes back is discarded.
             InetTransferProxy.TransferFile(sourceUrl.ToString(),
-                                           (short)1, ref localpath,
+                                           1, ref localpath,
                                            out err, null);
             return StatusCode(err);
         }
