@@ -110,8 +110,7 @@ namespace Autodesk.AutoCAD.AcInfoCenterConn
         {
             // The cast never fails: an integer outside 1000..1029 still converts and falls through
             // to the default branch.
-            AcInetStatus status = (AcInetStatus)errorCode;
-            switch (status)
+            switch ((AcInetStatus)errorCode)
             {
                 case AcInetStatus.ACEDINET_SUCCESS:
                 // A file served from the cache counts as success, so callers see the same status
